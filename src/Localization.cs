@@ -12,6 +12,9 @@ using MelonLoader;
 
 namespace BetterModMenu
 {
+    // 菜单语言设置项的取值；English 在前，是默认值。
+    internal enum MenuLanguage { English, Chinese }
+
     internal static class Localization
     {
         // true 时，菜单里所有模组的名称、说明、分类标题与条目文本

@@ -617,8 +617,11 @@ namespace BetterModMenu
                 if (Slider(new Rect(r.x, r.y + 2f, r.width - 92f, 24f), v, min, max, false, ref sv))
                     ChangeSet.Set(entry, ConfigModel.Coerce((float)sv, type));
                 // The "0.###" format shows up to three decimals, so 0.12345 appears as 0.123.
-                // Typed values are clamped to the slider range.
-                if (double.TryParse(NumberField(new Rect(r.x + r.width - 84f, r.y, 84f, 26f), NumText(entry, v, "0.###"), entry, 1), NumberStyles.Float, CultureInfo.InvariantCulture, out double parsed) && Math.Abs(parsed - v) > 1e-6)
+                // Only text that differs from what is shown counts as typed, so showing a rounded
+                // value stages nothing. Typed values are clamped to the slider range.
+                string shown = NumText(entry, v, "0.###");
+                string typed = NumberField(new Rect(r.x + r.width - 84f, r.y, 84f, 26f), shown, entry, 1);
+                if (typed != shown && double.TryParse(typed, NumberStyles.Float, CultureInfo.InvariantCulture, out double parsed) && Math.Abs(parsed - v) > 1e-6)
                     ChangeSet.Set(entry, ConfigModel.Coerce((float)Clamp(parsed, min, max), type));
                 return;
             }
@@ -657,8 +660,11 @@ namespace BetterModMenu
                 for (int i = 0; i < n; i++)
                 {
                     // Slots 10 + i give each component its own buffer. A component counts as
-                    // changed only when it differs by more than 1e-5.
-                    if (float.TryParse(NumberField(new Rect(r.x + i * (fieldW + 6f), r.y, fieldW, 26f), comps[i].ToString("0.###", CultureInfo.InvariantCulture), entry, 10 + i), NumberStyles.Float, CultureInfo.InvariantCulture, out float parsed) && Math.Abs(parsed - comps[i]) > 1e-5f)
+                    // changed only when its text differs from the shown one and its value by more
+                    // than 1e-5.
+                    string shown = comps[i].ToString("0.###", CultureInfo.InvariantCulture);
+                    string typed = NumberField(new Rect(r.x + i * (fieldW + 6f), r.y, fieldW, 26f), shown, entry, 10 + i);
+                    if (typed != shown && float.TryParse(typed, NumberStyles.Float, CultureInfo.InvariantCulture, out float parsed) && Math.Abs(parsed - comps[i]) > 1e-5f)
                     { comps[i] = parsed; changed = true; }
                 }
                 // Builds one new value from all components and writes it once, so a single Set

@@ -13,6 +13,8 @@ using System.IO;
 using MelonLoader;
 using UnityEngine;
 
+[assembly: MelonInfo(typeof(BetterModMenu.ModMenuMod), BetterModMenu.BuildInfo.Name, BetterModMenu.BuildInfo.Version, BetterModMenu.BuildInfo.Author)]
+
 namespace BetterModMenu
 {
     /// <summary>
