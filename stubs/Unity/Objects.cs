@@ -96,7 +96,7 @@ namespace UnityEngine
             for (Type t = src.GetType(); t != typeof(Object); t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsNotSerialized || f.IsInitOnly) continue;
+                    if ((f.Attributes & FieldAttributes.NotSerialized) != 0 || f.IsInitOnly) continue;
                     object v = f.GetValue(src);
                     if (v is Object o && map.TryGetValue(o, out Object m)) v = m;
                     else if (v is UnityEventBase) v = Activator.CreateInstance(v.GetType());
