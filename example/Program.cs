@@ -138,6 +138,7 @@ internal static class Program
     /// repaint: "x y text", the centre in screen pixels from the top-left.</summary>
     private static void PrintScreen()
     {
+        Console.WriteLine("--- screen ---");
         Layout();
         foreach (var root in SceneManager.GetRootObjects())
             foreach (var g in root.GetComponentsInChildren<Graphic>(false))

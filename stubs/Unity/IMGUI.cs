@@ -115,6 +115,7 @@ namespace UnityEngine
         {
             Event.current = e;
             if (e.type == EventType.Repaint) DrawnTexts.Clear();
+            bool press = e.type == EventType.MouseDown;
             _focusClaimed = false;
             foreach (Action handler in onGUI)
             {
@@ -126,7 +127,7 @@ namespace UnityEngine
                 handler();
             }
             // A press anywhere but on a text field takes the keyboard focus away.
-            if (e.type == EventType.MouseDown && !_focusClaimed) FocusControl(null);
+            if (press && !_focusClaimed) FocusControl(null);
             Event.current = null;
         }
 
