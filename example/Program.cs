@@ -46,11 +46,12 @@ internal static class Program
             string[] a = line.Trim().Split(' ', 2);
             if (a[0].Length == 0 || a[0].StartsWith("#")) continue;
             string rest = a.Length > 1 ? a[1] : string.Empty;
-            float[] n = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(v => float.TryParse(v, NumberStyles.Float, CultureInfo.InvariantCulture, out float f) ? f : 0f).ToArray();
+            float[] n = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(v => float.TryParse(v, NumberStyles.Float, CultureInfo.InvariantCulture, out float f) ? f : 0f)
+                .Concat(new float[4]).ToArray();
             switch (a[0])
             {
                 case "wait":
-                    for (int i = Math.Max(1, (int)Math.Ceiling(n.FirstOrDefault() / Step - 1e-3)); i > 0 && !Application.QuitRequested; i--) Frame();
+                    for (int i = Math.Max(1, (int)Math.Ceiling(n[0] / Step - 1e-3)); i > 0 && !Application.QuitRequested; i--) Frame();
                     continue;
                 case "key": Key(rest, true); break;
                 case "hold": Key(rest, false); break;

@@ -12,7 +12,7 @@ namespace UnityEngine
 
     public class Event
     {
-        public static Event current { get; set; }
+        public static Event current { get; internal set; }
         public EventType type;
         public KeyCode keyCode;
         public char character;
@@ -40,7 +40,7 @@ namespace UnityEngine
     public static class GUIUtility
     {
         public static int hotControl { get; set; }
-        public static int keyboardControl { get; set; }
+        public static int keyboardControl { get; internal set; }
         public static int GetControlID(FocusType focus) => ++GUI.NextId;
     }
 

@@ -122,7 +122,6 @@ namespace UnityEngine
         [NonSerialized] internal readonly List<Component> components = new List<Component>();
         [NonSerialized] internal bool active = true;
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, new Type[0]) { }
         public GameObject(string name, params Type[] types) : this(name, types, true) { }
 
@@ -220,11 +219,9 @@ namespace UnityEngine
         [NonSerialized] internal readonly List<Transform> children = new List<Transform>();
         private Vector3 _localPosition;
 
-        public Transform parent { get => _parent; set => SetParent(value); }
+        public Transform parent => _parent;
         public int childCount => children.Count;
         public Transform GetChild(int i) => children[i];
-
-        public void SetParent(Transform p) => SetParent(p, true);
 
         // Local placement is kept: the object keeps its anchors and offsets under the new parent.
         public void SetParent(Transform p, bool worldPositionStays)

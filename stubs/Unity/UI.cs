@@ -124,11 +124,7 @@ namespace UnityEngine.EventSystems
     public class EventSystem : UIBehaviour
     {
         private static EventSystem _current;
-        public static EventSystem current
-        {
-            get => _current != null ? _current : (_current = FindFirstObjectByType<EventSystem>());
-            set => _current = value;
-        }
+        public static EventSystem current => _current != null ? _current : (_current = FindFirstObjectByType<EventSystem>());
 
         private readonly List<GameObject> _hovered = new List<GameObject>();
         private GameObject _press, _drag;
