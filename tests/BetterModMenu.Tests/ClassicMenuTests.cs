@@ -66,7 +66,7 @@ namespace BetterModMenu.Tests
         [Fact]
         public void J5_SaveRevertConfirmCloseAndDragTheWindow()
         {
-            string dir = Host.NewDir(cfg: "[SampleTweaks]\nEnabled = false\nMaxPlayers = 12\n");
+            string dir = Host.NewDir(cfg: "[SampleTweaks]\nEnabled = false\nMaxPlayers = 12\nVolume = 0.33644846\n");
             string output = Host.Run(dir, Host.OpenClassic + SampleTweaks + "screen\n"
                 + "click 1535 230\nwait 0.1\nscreen\n"
                 + "click 1330 925\nwait 0.1\nscreen\n"
@@ -80,11 +80,13 @@ namespace BetterModMenu.Tests
             var s = Host.Screens(output);
             Assert.Contains("1172 299 Off", s[0]);
             Assert.Contains("1465 367 12", s[0]);
-            Assert.Contains("431 346 7 settings · 2 pending", s[1]);
+            Assert.Contains("1465 511 0.336", s[0]);
+            Assert.Contains("431 346 7 settings", s[0]);
+            Assert.Contains("431 346 7 settings · 3 pending", s[1]);
             Assert.Contains("1465 367 8", s[1]);
             Assert.Contains("1172 299 Off", s[2]);
             Assert.Contains("626 926 ○ Changes discarded", s[2]);
-            Assert.Contains("626 926 ○ Saved 2 setting(s) to MelonPreferences", s[3]);
+            Assert.Contains("626 926 ○ Saved 3 setting(s) to MelonPreferences", s[3]);
             Assert.Contains("Enabled = true", Host.Prefs(dir));
             Assert.Contains("MaxPlayers = 8", Host.Prefs(dir));
             foreach (int i in new[] { 4, 5 })
