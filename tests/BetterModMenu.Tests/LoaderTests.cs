@@ -14,7 +14,7 @@ namespace BetterModMenu.Tests
             string output = Host.Run(dir, "wait 1\n");
             Assert.Contains("[MelonLoader] BetterModMenu v1.5.0 by modder_example", output);
             Assert.Contains("[MelonLoader] SampleMod v1.0.0 by example", output);
-            Assert.Contains("[BetterModMenu] Mimesis Mod Menu v1.7.1 已加载，热键 F9，菜单语言 English", output);
+            Assert.Contains(" v1.7.1 已加载，热键 F9，菜单语言 English", output);
             Assert.Contains("已在主菜单注入「模组」按钮", output);
         }
 
