@@ -32,8 +32,8 @@ namespace UnityEngine
             return ReferenceEquals(a, b);
         }
         public static bool operator !=(Object a, Object b) => !(a == b);
-        public static implicit operator bool(Object o) => o != null;
 
+        /// <summary>Destroys at once (Unity waits for the end of the frame; nothing here needs that).</summary>
         public static void Destroy(Object o) => DestroyImmediate(o);
 
         public static void DestroyImmediate(Object o)
