@@ -135,7 +135,7 @@ internal static class Program
         catch (Exception e) { Console.WriteLine("[MelonLoader] [Error] " + e); }
     }
 
-    /// <summary>Every active UI text that is not masked out, then every text of the last IMGUI
+    /// <summary>Every active UI text that no RectMask2D hides, then every text of the last IMGUI
     /// repaint: "x y text", the centre in screen pixels from the top-left.</summary>
     private static void PrintScreen()
     {
@@ -157,11 +157,7 @@ internal static class Program
     private static bool Visible(Transform t, Vector2 worldPoint)
     {
         for (; t != null; t = t.parent)
-        {
-            var cg = t.GetComponent<CanvasGroup>();
-            if (cg != null && cg.alpha <= 0f) return false;
             if (t.GetComponent<RectMask2D>() != null && t is RectTransform rt && !rt.rect.Contains(worldPoint - (Vector2)rt.position)) return false;
-        }
         return true;
     }
 
