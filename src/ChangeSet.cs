@@ -65,7 +65,7 @@ namespace BetterModMenu
         {
             // The lookup uses the Raw reference, so a rebuilt ModEntry wrapping the same
             // preference object still sees its staged value. Without one, the live value is read.
-            if (e != null && Pending.TryGetValue(e.Raw, out object v)) return v;
+            if (e != null && e.Raw != null && Pending.TryGetValue(e.Raw, out object v)) return v;
             return ConfigModel.GetValue(e);
         }
 

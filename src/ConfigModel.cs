@@ -192,6 +192,8 @@ namespace BetterModMenu
                 if (e != null) cat.Entries.Add(e);
             }
 
+            // Groups whose entries were all hidden or valueless are dropped, as in the category path.
+            Categories.RemoveAll(c => c.Entries.Count == 0);
             Categories.Sort((a, b) => string.Compare(a.DisplayName, b.DisplayName, StringComparison.CurrentCultureIgnoreCase));
             foreach (ModCategory cat in Categories)
                 cat.Entries.Sort(CompareEntries);

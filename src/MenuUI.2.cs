@@ -189,13 +189,10 @@ namespace BetterModMenu
             DrawContent();
             DrawFooter();
 
-            // 仅用顶栏作为拖拽区。
-            if (Event.current.type == EventType.MouseDown)
-            {
-                var drag = new Rect(0, 0, W, HeaderH);
-                if (drag.Contains(Event.current.mousePosition))
-                    GUI.DragWindow(new Rect(0, 0, W - 320f, HeaderH));
-            }
+            // 仅用顶栏作为拖拽区；拖动和松开也交给 DragWindow，窗口才会移动并释放。
+            var drag = new Rect(0, 0, W, HeaderH);
+            if (Event.current.type != EventType.MouseDown || drag.Contains(Event.current.mousePosition))
+                GUI.DragWindow(new Rect(0, 0, W - 320f, HeaderH));
         }
 
         // ===== 顶栏 =====
@@ -589,8 +586,11 @@ namespace BetterModMenu
                 double result = v;
                 if (Slider(new Rect(r.x, r.y + 2f, r.width - 92f, 24f), v, min, max, false, ref result))
                     ChangeSet.Set(entry, ConfigModel.Coerce((float)result, t));
-                var s = NumberField(new Rect(r.x + r.width - 84f, r.y, 84f, 26f), NumText(entry, v, "0.###"), entry, 1);
-                if (double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out double n)
+                // Only text that differs from what is shown counts as typed, so showing a value
+                // with more than three decimals stages no rounding.
+                string shown = NumText(entry, v, "0.###");
+                var s = NumberField(new Rect(r.x + r.width - 84f, r.y, 84f, 26f), shown, entry, 1);
+                if (s != shown && double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out double n)
                     && Math.Abs(n - v) > 0.000001)
                 {
                     double nv = Clamp(n, min, max);
@@ -629,15 +629,16 @@ namespace BetterModMenu
                 if (cur is Vector2 v2) { vals[0] = v2.x; vals[1] = v2.y; }
                 else if (cur is Vector3 v3) { vals[0] = v3.x; vals[1] = v3.y; vals[2] = v3.z; }
                 else if (cur is Vector4 v4) { vals[0] = v4.x; vals[1] = v4.y; vals[2] = v4.z; vals[3] = v4.w; }
+                else if (cur is Quaternion q) { vals[0] = q.x; vals[1] = q.y; vals[2] = q.z; vals[3] = q.w; }
 
                 float cellW = (r.width - (comps - 1) * 6f) / comps;
                 bool changed = false;
                 for (int i = 0; i < comps; i++)
                 {
                     var cell = new Rect(r.x + i * (cellW + 6f), r.y, cellW, 26f);
-                    var s = NumberField(cell, vals[i].ToString("0.###", CultureInfo.InvariantCulture),
-                        entry, 10 + i);
-                    if (float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out float nv)
+                    string shown = vals[i].ToString("0.###", CultureInfo.InvariantCulture);
+                    var s = NumberField(cell, shown, entry, 10 + i);
+                    if (s != shown && float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out float nv)
                         && Mathf.Abs(nv - vals[i]) > 0.00001f)
                     {
                         vals[i] = nv;
@@ -733,9 +734,15 @@ namespace BetterModMenu
             return hover;
         }
 
+        // Range of the slider being dragged, taken when it was pressed.
+        private static double _dragMin, _dragMax;
+
         private static bool Slider(Rect r, double value, double min, double max, bool integer, ref double result)
         {
             int id = GUIUtility.GetControlID(FocusType.Passive);
+            // A captured drag keeps the range the slider had when pressed, since the callers
+            // derive the range from the value the drag changes.
+            if (GUIUtility.hotControl == id) { min = _dragMin; max = _dragMax; }
             var e = Event.current;
             bool drag = false;
 
@@ -749,6 +756,7 @@ namespace BetterModMenu
                         // Taking hotControl keeps MouseDrag and MouseUp routed to this slider even
                         // after the pointer leaves the track.
                         GUIUtility.hotControl = id;
+                        _dragMin = min; _dragMax = max;
                         result = FromX(r, e.mousePosition.x, min, max, integer);
                         drag = true;
                         e.Use();
@@ -938,13 +946,14 @@ namespace BetterModMenu
         internal static void NumericRange(double v, out double min, out double max)
         {
             // The slider span follows the current magnitude: 0 gives 0..100, 0.5 gives 0..1, 5
-            // gives 0..15 (the value sits at one third), 250 gives 0..500, and -5 gives -15..0.
+            // gives 0..15 (the value sits at one third), 250 gives 0..500, -5 gives -15..0 and -0.5
+            // gives -1..0.
             // Positive ranges always start at 0.
             double a = Math.Abs(v);
             bool neg = v < 0;
             double lo, hi;
             if (a < 1e-9)        { lo = 0;  hi = 100; }
-            else if (a < 1)      { lo = neg ? -1 : 0; hi = neg ? 0 : 1; }
+            else if (a < 1)      { lo = 0;  hi = 1; }
             else if (a <= 100)   { lo = 0;  hi = Math.Ceiling(a * 3); }
             else                 { lo = 0;  hi = Math.Ceiling(a * 2); }
             min = neg ? -hi : lo;

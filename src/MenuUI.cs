@@ -247,10 +247,11 @@ namespace BetterModMenu
             DrawSidebar();
             DrawContent();
             DrawFooter();
-            // A drag starts only from a mouse-down inside the header band. The check runs after
-            // all controls are drawn, so the search field and close button take their own clicks
-            // first.
-            if (Event.current.type == EventType.MouseDown && new Rect(0f, 0f, W, HeaderH).Contains(Event.current.mousePosition))
+            // A drag starts only from a mouse-down inside the header band; every other event goes
+            // to DragWindow too, which moves the window on a drag and lets go on the release. The
+            // check runs after all controls are drawn, so the search field and close button take
+            // their own clicks first.
+            if (Event.current.type != EventType.MouseDown || new Rect(0f, 0f, W, HeaderH).Contains(Event.current.mousePosition))
                 GUI.DragWindow(new Rect(0f, 0f, 800f, HeaderH));
         }
 
@@ -532,8 +533,8 @@ namespace BetterModMenu
         internal static void NumericRange(double v, out double min, out double max)
         {
             // Examples: 0 gives 0..100, 0.5 gives 0..1, 5 gives 0..15 and 250 gives 0..500. The
-            // range comes from the current value, so it is recomputed on every pass; after
-            // dragging 5 up to 15, the next range is 0..45.
+            // range comes from the current value, so it is recomputed on every pass, though a drag
+            // keeps the range it began with; after dragging 5 up to 15, the next range is 0..45.
             double a = Math.Abs(v);
             bool neg = v < 0d;
             double hi, lo;
@@ -769,12 +770,18 @@ namespace BetterModMenu
             return clicked;
         }
 
+        // Range of the slider being dragged, taken when it was pressed.
+        private static double _dragMin, _dragMax;
+
         private static bool Slider(Rect r, double value, double min, double max, bool integer, ref double result)
         {
             const float thumb = 10f;
             // The control id lets GetTypeForControl route mouse events to this slider and allows
             // hotControl to capture a drag.
             int id = GUIUtility.GetControlID(FocusType.Passive);
+            // A captured drag keeps the range the slider had when pressed, since the callers
+            // derive the range from the value the drag changes.
+            if (GUIUtility.hotControl == id) { min = _dragMin; max = _dragMax; }
             Event e = Event.current;
             bool changed = false;
             switch (e.GetTypeForControl(id))
@@ -782,7 +789,7 @@ namespace BetterModMenu
                 case EventType.MouseDown:
                     // A mouse-down inside the track jumps the value to the click point and
                     // captures the mouse.
-                    if (!InputBlocked && r.Contains(e.mousePosition)) { GUIUtility.hotControl = id; result = FromX(r, e.mousePosition.x, min, max, integer); changed = true; e.Use(); }
+                    if (!InputBlocked && r.Contains(e.mousePosition)) { GUIUtility.hotControl = id; _dragMin = min; _dragMax = max; result = FromX(r, e.mousePosition.x, min, max, integer); changed = true; e.Use(); }
                     break;
                 case EventType.MouseDrag:
                     // While captured, drags keep updating the value even when the pointer leaves

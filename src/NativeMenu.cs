@@ -182,6 +182,9 @@ namespace BetterModMenu
                 // the classic window in its place.
                 ModMenuMod.Log?.Warning("[原生] 初始化失败，改用经典窗口：" + ex);
                 _failed = true;
+                // The menu underneath and the cursor come back before the classic window opens.
+                if (_prev != null) _prev.Show(true);
+                Cursor.visible = _prevCursor; Cursor.lockState = _prevLock;
                 SafeDestroy();
                 Visible = false;
                 MenuUI.Open();
@@ -218,6 +221,8 @@ namespace BetterModMenu
         {
             ModMenuMod.Log?.Warning("[原生] 打开失败，改用经典窗口：" + ex);
             _failed = true;
+            // A menu that was open gives back the menu underneath and the cursor.
+            if (Visible) { if (_prev != null) _prev.Show(true); Cursor.visible = _prevCursor; Cursor.lockState = _prevLock; }
             Visible = false;
             SafeDestroy();
         }
@@ -613,8 +618,9 @@ namespace BetterModMenu
             hover.button = btn;
             hover.label = go.GetComponentInChildren<TMP_Text>(true);
             // Must run before anything else reads the tab's components, because TakeHoverColor
-            // destroys the game's tint component.
-            hover.activeColor = TakeHoverColor(go, Color.white);
+            // destroys the game's tint component. A tab built before, whose tint is gone, keeps
+            // the color it took then.
+            hover.activeColor = TakeHoverColor(go, hover.activeColor);
             hover.bg = MakeTabBg(go);
             // Starts from the label's current color; ApplySelection later sets the real base color
             // per tab.

@@ -149,36 +149,37 @@ namespace UnityEngine
 
         public static Rect Window(int id, Rect clientRect, WindowFunction func, GUIContent content, GUIStyle style)
         {
+            Push(clientRect, clientRect.position);
+            int prevId = _windowId; Rect prevRect = _windowRect;
+            _windowId = id; _windowRect = clientRect;
+            try { func(id); return _windowRect; }
+            finally { Clips.RemoveAt(Clips.Count - 1); _windowId = prevId; _windowRect = prevRect; }
+        }
+
+        /// <summary>A press inside r starts moving the current window; the drags and the release
+        /// that follow move it and let it go, when this is called for them too.</summary>
+        public static void DragWindow(Rect r)
+        {
             Event e = E;
-            if (_dragWindow == id && e.type == EventType.MouseDrag)
+            if (e.type == EventType.MouseDown && Hit(r))
             {
-                clientRect.position = _dragPos + (e.GuiPosition - _dragMouse);
+                _dragWindow = _windowId;
+                _dragMouse = e.GuiPosition;
+                _dragPos = _windowRect.position;
+                GUIUtility.hotControl = DragControl;
                 e.Use();
             }
-            else if (_dragWindow == id && e.type == EventType.MouseUp)
+            else if (_dragWindow == _windowId && e.type == EventType.MouseDrag)
+            {
+                _windowRect.position = _dragPos + (e.GuiPosition - _dragMouse);
+                e.Use();
+            }
+            else if (_dragWindow == _windowId && e.type == EventType.MouseUp)
             {
                 _dragWindow = -1;
                 GUIUtility.hotControl = 0;
                 e.Use();
             }
-            Push(clientRect, clientRect.position);
-            int prevId = _windowId; Rect prevRect = _windowRect;
-            _windowId = id; _windowRect = clientRect;
-            try { func(id); }
-            finally { Clips.RemoveAt(Clips.Count - 1); _windowId = prevId; _windowRect = prevRect; }
-            return clientRect;
-        }
-
-        /// <summary>A press inside r starts moving the current window with the pointer.</summary>
-        public static void DragWindow(Rect r)
-        {
-            Event e = E;
-            if (e.type != EventType.MouseDown || !Hit(r)) return;
-            _dragWindow = _windowId;
-            _dragMouse = e.GuiPosition;
-            _dragPos = _windowRect.position;
-            GUIUtility.hotControl = DragControl;
-            e.Use();
         }
 
         public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect, bool alwaysShowHorizontal, bool alwaysShowVertical)

@@ -43,7 +43,8 @@ namespace BetterModMenu.Tests
                 + "drag 1150 511 1250 511\nclick 1298 584\ntype !\nclick 1151 655\nkey Backspace\ntype 5\nkey Return\n"
                 + "click 1194 727\ntype zz\nclick 700 880\nwait 0.1\nscreen\n"
                 + "click 1194 727\n" + string.Concat(Enumerable.Repeat("key Backspace\n", 9)) + "type 00FF00\nclick 700 880\nwait 0.1\nscreen\n"
-                + "click 1558 295\nwait 0.1\nscreen\n");
+                + "click 1558 295\nwait 0.1\nscreen\n"
+                + "drag 1300 368 1300 368\nwait 0.1\nscreen\n");
             var s = Host.Screens(output);
             Assert.Contains("1465 367 0", s[0]);
             Assert.Contains("1172 299 Off", s[1]);
@@ -60,6 +61,9 @@ namespace BetterModMenu.Tests
             Assert.Contains("431 346 7 settings · 7 pending", s[2]);
             Assert.Contains("1172 299 On", s[3]);
             Assert.Contains("431 346 7 settings · 6 pending", s[3]);
+            // A drag keeps the range it was pressed with: 2/3 of 0..39 from 13, not of a range
+            // that grows with each value it sets.
+            Assert.Contains("1465 367 26", s[4]);
             Assert.Equal(string.Empty, Host.Prefs(dir));
         }
 

@@ -56,6 +56,8 @@ namespace BetterModMenu.Tests
             Assert.Equal(0, e.Category.PendingCount);
             Assert.Equal(v0 + 2, ChangeSet.Version);
             Assert.Equal(5, raw.Value);
+            // An entry without a preference object reads as no value, as the other members take it.
+            Assert.Null(ChangeSet.Current(new ModEntry()));
         }
 
         [Fact]
