@@ -182,9 +182,8 @@ namespace BetterModMenu
                 // the classic window in its place.
                 ModMenuMod.Log?.Warning("[原生] 初始化失败，改用经典窗口：" + ex);
                 _failed = true;
-                // The menu underneath and the cursor come back before the classic window opens.
-                if (_prev != null) _prev.Show(true);
-                Cursor.visible = _prevCursor; Cursor.lockState = _prevLock;
+                // Closing first brings back the menu underneath and the cursor.
+                DoClose(false);
                 SafeDestroy();
                 Visible = false;
                 MenuUI.Open();
