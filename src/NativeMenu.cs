@@ -430,7 +430,7 @@ namespace BetterModMenu
                 // The back button's game handler is swapped for one that plays the click sound and
                 // goes through the unsaved-changes check.
                 back.onClick.RemoveAllListeners();
-                back.onClick.AddListener((UnityEngine.Events.UnityAction)(() => { ClickSfx(); RequestClose(); }));
+                back.onClick.AddListener(() => { ClickSfx(); RequestClose(); });
             }
 
             // Split point: the right edge of the left column, as a fraction of the
@@ -512,7 +512,7 @@ namespace BetterModMenu
                 // A per-iteration copy, so each click handler captures its own index.
                 int idx = i;
                 Button btn = go.GetComponent<Button>();
-                if (btn != null) btn.onClick.AddListener((UnityEngine.Events.UnityAction)(() => { ClickSfx(); SelectCategory(idx); }));
+                if (btn != null) btn.onClick.AddListener(() => { ClickSfx(); SelectCategory(idx); });
 
                 HookHover(go, btn);
                 Label(go, _cats[i].DisplayName);
@@ -768,7 +768,7 @@ namespace BetterModMenu
             // Anything other than Chinese, including null, flips to Chinese; Chinese flips to
             // English.
             object newVal = before is MenuLanguage cur && cur == MenuLanguage.Chinese
-                ? (object)MenuLanguage.English : MenuLanguage.Chinese;
+                ? MenuLanguage.English : MenuLanguage.Chinese;
             ClickSfx();
             // Only staged; the UI is relabelled in ApplyChanges once DetectLanguage reports a
             // change.
@@ -1150,7 +1150,7 @@ namespace BetterModMenu
 
             var b = go.GetComponent<Button>();
             // The handler plays the click sound, then runs the given action.
-            if (b != null) b.onClick.AddListener((UnityEngine.Events.UnityAction)(() => { ClickSfx(); onClick(); }));
+            if (b != null) b.onClick.AddListener(() => { ClickSfx(); onClick(); });
 
             ModMenuMod.Log?.Msg("[原生] 按钮 " + name + " 子节点: " + string.Join(" | ", chain));
             return b;
@@ -1512,7 +1512,7 @@ namespace BetterModMenu
             if (b != null)
             {
                 b.onClick.RemoveAllListeners();
-                b.onClick.AddListener((UnityEngine.Events.UnityAction)(() => onActivate()));
+                b.onClick.AddListener(() => onActivate());
                 return;
             }
 
