@@ -142,7 +142,7 @@ namespace BetterModMenu
             // as failed rather than silently vanishing from the count.
             Dictionary<object, ModEntry> byRaw = new Dictionary<object, ModEntry>(ConfigModel.EntryCount);
             foreach (ModCategory c in ConfigModel.Categories)
-                for (int i = 0; i < c.Entries.Count; i = i + 1)
+                for (int i = 0; i < c.Entries.Count; i++)
                 {
                     ModEntry e = c.Entries[i];
                     if (e.Raw != null) byRaw[e.Raw] = e;

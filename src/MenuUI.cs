@@ -381,10 +381,9 @@ namespace BetterModMenu
                 GUI.Label(new Rect(view.x, view.y + 8f, view.width, 24f), L("该分类没有可显示的配置项。", "This category has nothing to show."), Theme.Subtitle);
                 return;
             }
-            const float rowH = RowH;
             // The full list height is declared even though only visible rows are drawn, so the
             // scrollbar covers every entry.
-            float contentH = _selected.Entries.Count * rowH + 10f;
+            float contentH = _selected.Entries.Count * RowH + 10f;
             // The 19 px taken off the width leaves room for the scrollbar. With the 826-unit view
             // the rows are 807 wide.
             Rect content = new Rect(0f, 0f, view.width - 19f, contentH);
@@ -396,12 +395,12 @@ namespace BetterModMenu
             // Draws only the visible rows plus one extra row above and below. With scrollY 300 and
             // a 512-unit view: firstRow = floor(298/60) - 1 = 3 and lastRow = ceil(810/60) + 1 =
             // 15, capped at the last entry.
-            int firstRow = Mathf.Max(0, Mathf.FloorToInt((scrollY - 2f) / rowH) - 1);
-            int lastRow = Mathf.Min(entries.Count - 1, Mathf.CeilToInt((viewBottom - 2f) / rowH) + 1);
+            int firstRow = Mathf.Max(0, Mathf.FloorToInt((scrollY - 2f) / RowH) - 1);
+            int lastRow = Mathf.Min(entries.Count - 1, Mathf.CeilToInt((viewBottom - 2f) / RowH) + 1);
             // Each row is placed at 2 + i × 60, exactly where a full layout would put it, so the
             // scroll extent and positions agree.
             for (int i = firstRow; i <= lastRow; i++)
-                DrawRow(content.width, 2f + i * rowH, entries[i]);
+                DrawRow(content.width, 2f + i * RowH, entries[i]);
             GUI.EndScrollView();
         }
 
@@ -432,14 +431,13 @@ namespace BetterModMenu
                 GUI.Label(new Rect(view.x, view.y + 8f, view.width, 24f), L("没有匹配「" + _search + "」的配置项。", "No settings match \"" + _search + "\"."), Theme.Subtitle);
                 return;
             }
-            const float rowH = RowH;
             // 先算总高度，再画
             float totalH = 10f;
             string lastCat = null;
             // The total height is summed first because BeginScrollView needs the content size
             // before any row is drawn. Hits arrive grouped by category, so each group adds one
             // header. For example, 3 hits in 2 categories give 10 + 2×28 + 3×60 = 246.
-            foreach (ModEntry e in results) { if (lastCat != e.Category.Identifier) { totalH += SectionH; lastCat = e.Category.Identifier; } totalH += rowH; }
+            foreach (ModEntry e in results) { if (lastCat != e.Category.Identifier) { totalH += SectionH; lastCat = e.Category.Identifier; } totalH += RowH; }
             Rect content = new Rect(0f, 0f, view.width - 19f, totalH);
             _contentScroll = GUI.BeginScrollView(view, _contentScroll, content, false, false);
             float y = 2f;
@@ -458,7 +456,7 @@ namespace BetterModMenu
                 // Unlike the category view, every hit is laid out, each one 60 units below the
                 // previous.
                 DrawRow(content.width, y, e);
-                y += rowH;
+                y += RowH;
             }
             GUI.EndScrollView();
         }

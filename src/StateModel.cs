@@ -32,8 +32,8 @@ namespace BetterModMenu
                 if (PendingVersion != ChangeSet.Version)
                 {
                     int n = 0;
-                    for (int i = 0; i < Entries.Count; i = i + 1)
-                        if (ChangeSet.IsDirty(Entries[i])) n = n + 1;
+                    for (int i = 0; i < Entries.Count; i++)
+                        if (ChangeSet.IsDirty(Entries[i])) n++;
                     PendingCached = n;
                     PendingVersion = ChangeSet.Version;
                 }

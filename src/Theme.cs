@@ -145,13 +145,11 @@ namespace BetterModMenu
             Window.hover.background = null;
             Window.active.background = null;
 
-            var pb = Make(14, Text, FontStyle.Normal, TextAnchor.MiddleCenter);
-            // BtnPrimary is the pb instance itself. Tint copies, so the derived styles do not
-            // share its state.
-            BtnPrimary    = pb;
-            BtnPrimaryDim = Tint(pb, TextFaint);
-            BtnDanger     = Tint(pb, new Color32(255, 255, 255, 255));   // 白字
-            BtnDangerDim  = Tint(pb, TextFaint);
+            // Tint copies, so the styles derived from BtnPrimary do not share its state.
+            BtnPrimary    = Make(14, Text, FontStyle.Normal, TextAnchor.MiddleCenter);
+            BtnPrimaryDim = Tint(BtnPrimary, TextFaint);
+            BtnDanger     = Tint(BtnPrimary, new Color32(255, 255, 255, 255));   // 白字
+            BtnDangerDim  = Tint(BtnPrimary, TextFaint);
             BtnGhost      = Make(14, TextDim, FontStyle.Normal, TextAnchor.MiddleCenter);
             BtnGhostHover = Tint(BtnGhost, Text);
             BtnLink       = Make(13, TextDim,   FontStyle.Normal, TextAnchor.MiddleCenter);
