@@ -835,7 +835,7 @@ namespace BetterModMenu
             // A fully transparent image that still catches raycasts, so the wheel works over empty
             // space between rows.
             var ba = go.AddComponent<Image>();
-            ba.color = new Color(0f, 0f, 0f, 0f);
+            ba.color = Color.clear;
             ba.raycastTarget = true;
 
             var scroll = go.GetComponent<ScrollRect>();

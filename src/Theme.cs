@@ -148,7 +148,7 @@ namespace BetterModMenu
             // Tint copies, so the styles derived from BtnPrimary do not share its state.
             BtnPrimary    = Make(14, Text, FontStyle.Normal, TextAnchor.MiddleCenter);
             BtnPrimaryDim = Tint(BtnPrimary, TextFaint);
-            BtnDanger     = Tint(BtnPrimary, new Color32(255, 255, 255, 255));   // 白字
+            BtnDanger     = Tint(BtnPrimary, Color.white);   // 白字
             BtnDangerDim  = Tint(BtnPrimary, TextFaint);
             BtnGhost      = Make(14, TextDim, FontStyle.Normal, TextAnchor.MiddleCenter);
             BtnGhostHover = Tint(BtnGhost, Text);
