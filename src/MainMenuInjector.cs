@@ -197,10 +197,10 @@ namespace BetterModMenu
             }
 
             // 插位置：放到「锚点」的同级序号上，而不是父级之末
-            Transform insertAfter = anchor != null ? anchor.transform : template.transform;
+            Transform insertAt = anchor != null ? anchor.transform : template.transform;
             // Taking the anchor's index puts the copy where the anchor was and moves the anchor
             // one place down: an anchor at index 2 ends up at 3 and the copy at 2.
-            clone.transform.SetSiblingIndex(insertAfter.GetSiblingIndex());
+            clone.transform.SetSiblingIndex(insertAt.GetSiblingIndex());
 
             if (parent.GetComponent<LayoutGroup>() != null)
             {
@@ -209,14 +209,14 @@ namespace BetterModMenu
             else
             {
                 // 父级没有布局组件：按锚点的尺寸和位置偏移一个按钮高度摆放克隆体
-                RectTransform cr = insertAfter.GetComponent<RectTransform>();
+                RectTransform anchorRt = insertAt.GetComponent<RectTransform>();
                 RectTransform rt = clone.GetComponent<RectTransform>();
-                if (cr != null && rt != null)
+                if (anchorRt != null && rt != null)
                 {
-                    rt.sizeDelta = cr.sizeDelta;
+                    rt.sizeDelta = anchorRt.sizeDelta;
                     // The copy is moved up on y by the anchor's height plus 12, so with a
                     // 40-unit-high anchor it sits 52 units above it.
-                    rt.anchoredPosition = cr.anchoredPosition + new Vector2(0f, cr.rect.height + 12f);
+                    rt.anchoredPosition = anchorRt.anchoredPosition + new Vector2(0f, anchorRt.rect.height + 12f);
                 }
             }
 
