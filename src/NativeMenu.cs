@@ -547,13 +547,13 @@ namespace BetterModMenu
             // using each rect's pivot.
             float bodyTop = group.position.y + group.rect.height * (1f - group.pivot.y);
             var back = _panel.UE_UI_Button_Back;
-            float hintTop = back != null
+            float backTop = back != null
                 ? back.transform.position.y + ((RectTransform)back.transform).rect.height * (1f - ((RectTransform)back.transform).pivot.y) + 20f
                 : 220f;
 
             // A floor of 120 keeps the division positive when the back button sits above the group
             // top.
-            float avail = Mathf.Max(120f, bodyTop - hintTop);
+            float avail = Mathf.Max(120f, bodyTop - backTop);
             float bestH = (avail - gap * (n - 1)) / n;
             // Enough room: spacing and tab heights are left exactly as the game set them.
             if (bestH >= 66f) return;    // the game's own size already fits
@@ -834,9 +834,9 @@ namespace BetterModMenu
             go.AddComponent<RectMask2D>();
             // A fully transparent image that still catches raycasts, so the wheel works over empty
             // space between rows.
-            var ba = go.AddComponent<Image>();
-            ba.color = Color.clear;
-            ba.raycastTarget = true;
+            var bodyBg = go.AddComponent<Image>();
+            bodyBg.color = Color.clear;
+            bodyBg.raycastTarget = true;
 
             var scroll = go.GetComponent<ScrollRect>();
             scroll.horizontal = false;
@@ -1119,40 +1119,40 @@ namespace BetterModMenu
             StripL10N(go);   // would otherwise overwrite "应用" with the panel's own text
 
             // Hide the back button's icons and arrows; log the child names.
-            var chain = new List<string>();
+            var childNames = new List<string>();
             // Icon or arrow children are deactivated by name, and all child names are collected
             // for the log line.
             foreach (var t in go.GetComponentsInChildren<Transform>(true))
             {
                 if (t == go.transform) continue;
-                chain.Add(t.name);
-                string lt = t.name.ToLowerInvariant();
-                if (lt.Contains("icon") || lt.Contains("arrow")) t.gameObject.SetActive(false);
+                childNames.Add(t.name);
+                string lower = t.name.ToLowerInvariant();
+                if (lower.Contains("icon") || lower.Contains("arrow")) t.gameObject.SetActive(false);
             }
             // The label is chosen after hiding icons, so text inside a hidden icon node is
             // skipped.
-            var label0 = go.GetComponentsInChildren<TMP_Text>(true).FirstOrDefault(t => t.gameObject.activeInHierarchy);
+            var labelText = go.GetComponentsInChildren<TMP_Text>(true).FirstOrDefault(t => t.gameObject.activeInHierarchy);
 
-            if (label0 != null)
+            if (labelText != null)
             {
-                var lrt = label0.rectTransform;
+                var lrt = labelText.rectTransform;
                 lrt.anchorMin = Vector2.zero;
                 lrt.anchorMax = Vector2.one;
                 lrt.offsetMin = new Vector2(10f, 4f);
                 lrt.offsetMax = new Vector2(-10f, -4f);
-                label0.alignment = TextAlignmentOptions.Center;
-                label0.textWrappingMode = TextWrappingModes.NoWrap;
-                label0.overflowMode = TextOverflowModes.Overflow;
-                label0.fontSize = 26f;
-                label0.color = labelColor;
-                label0.text = label;
+                labelText.alignment = TextAlignmentOptions.Center;
+                labelText.textWrappingMode = TextWrappingModes.NoWrap;
+                labelText.overflowMode = TextOverflowModes.Overflow;
+                labelText.fontSize = 26f;
+                labelText.color = labelColor;
+                labelText.text = label;
             }
 
             var b = go.GetComponent<Button>();
             // The handler plays the click sound, then runs the given action.
             if (b != null) b.onClick.AddListener(() => { ClickSfx(); onClick(); });
 
-            ModMenuMod.Log?.Msg("[原生] 按钮 " + name + " 子节点: " + string.Join(" | ", chain));
+            ModMenuMod.Log?.Msg("[原生] 按钮 " + name + " 子节点: " + string.Join(" | ", childNames));
             return b;
         }
 
@@ -1497,12 +1497,12 @@ namespace BetterModMenu
                 tg.group = null;
                 // The toggle's state when bound; restoring it after each change keeps the row
                 // looking the same.
-                bool anchor = tg.isOn;
+                bool boundIsOn = tg.isOn;
                 tg.onValueChanged.RemoveAllListeners();
                 tg.onValueChanged.AddListener((bool _) =>
                 {
                     onActivate();
-                    if (restoreVisual) tg.SetIsOnWithoutNotify(anchor);
+                    if (restoreVisual) tg.SetIsOnWithoutNotify(boundIsOn);
                 });
                 // A Toggle is preferred over a Button when the row has both.
                 return;
