@@ -464,20 +464,20 @@ namespace BetterModMenu
         {
             // Keyed by runtime Type, so each closed generic entry type gets its own table, and
             // names are matched case-sensitively.
-            if (!MemberCache.TryGetValue(t, out var fields))
+            if (!MemberCache.TryGetValue(t, out var members))
             {
-                fields = new Dictionary<string, MemberInfo>(16, StringComparer.Ordinal);
+                members = new Dictionary<string, MemberInfo>(16, StringComparer.Ordinal);
                 // Properties are collected before fields so that a property wins over
                 // a same-named field when both exist.
                 foreach (PropertyInfo p in t.GetProperties(AnyInst))
-                    if (p.CanRead && !fields.ContainsKey(p.Name)) fields[p.Name] = p;
+                    if (p.CanRead && !members.ContainsKey(p.Name)) members[p.Name] = p;
                 foreach (FieldInfo f in t.GetFields(AnyInst))
-                    if (!fields.ContainsKey(f.Name)) fields[f.Name] = f;
-                MemberCache[t] = fields;
+                    if (!members.ContainsKey(f.Name)) members[f.Name] = f;
+                MemberCache[t] = members;
             }
             // The whole table is built once per Type, so unknown names return null on later calls
             // without rescanning.
-            return fields.TryGetValue(name, out MemberInfo mi) ? mi : null;
+            return members.TryGetValue(name, out MemberInfo mi) ? mi : null;
         }
 
         /// <summary>
