@@ -1421,7 +1421,7 @@ namespace BetterModMenu
                 {
                     // Whole sliders stage a rounded int and others a float; ConfigModel.Coerce
                     // then converts it to the entry's own type.
-                    object val = whole ? (object)(int)Math.Round(f) : (object)f;
+                    object val = whole ? (object)(int)Math.Round(f) : f;
                     try { ConfigModel.SetStaged(e, ConfigModel.Coerce(val, t)); }
                     catch (Exception ex) { ModMenuMod.Log?.Warning("[原生] 写入 " + e.Name + " 失败: " + ex.Message); }
                     // The label shows the slider value itself, not the coerced one.
